@@ -1,4 +1,5 @@
 #:project ../src/BS_Northwind.csproj
+#nullable disable
 // Adds three customers through SaveData, then lists every customer that GetData returns.
 using System;
 using System.Data;
