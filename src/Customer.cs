@@ -45,8 +45,9 @@ namespace BS_Northwind.BusinessServices
 				   " SET CompanyName = @CompanyName , " +
 					   "ContactName = @ContactName, " +
 					   "City = @City, " +
-					   "Region = @Region " +
-				   " WHERE CustomerID = @CustomerID ";
+					   "Region = @Region, " +
+					   "CustomerID = @CustomerID " +
+				   " WHERE CustomerID = @OriginalCustomerID ";
 
 
 			System.Data.SqlClient.SqlCommand oUpdate = new System.Data.SqlClient.SqlCommand(sSQL, m_oCn);
@@ -60,6 +61,8 @@ namespace BS_Northwind.BusinessServices
 			oUpdateParams.Add(new SqlParameter("@City", SqlDbType.NVarChar, 15, "City"));
 			oUpdateParams.Add(new SqlParameter("@Region", SqlDbType.NVarChar, 15, "Region"));
 			oUpdateParams.Add(new SqlParameter("@CustomerID", SqlDbType.NChar, 5, "CustomerID"));
+			// The row is found by the ID it was loaded with, so an edited ID is written too.
+			oUpdateParams.Add(new SqlParameter("@OriginalCustomerID", SqlDbType.NChar, 5, "CustomerID") { SourceVersion = DataRowVersion.Original });
 			oUpdateParams = null;
 
 

@@ -40,11 +40,13 @@ public class CustomerTests
 		Assert.Equal("2 Customer Records Were Updated", Add("SAVE1", "SAVE2"));
 		DataTable oTable = GetTable();
 		Find(oTable, "SAVE1")["City"] = "Berlin";
+		Find(oTable, "SAVE1")["CustomerID"] = "SAVE4";
 		Find(oTable, "SAVE2").Delete();
 		oTable.Rows.Add("SAVE3", "Company SAVE3", null, null, null);
 		Assert.Equal("3 Customer Records Were Updated", m_oCustomer.SaveData(oTable.DataSet));
 		oTable = GetTable();
-		Assert.Equal("Berlin", Find(oTable, "SAVE1")["City"]);
+		Assert.Equal("Berlin", Find(oTable, "SAVE4")["City"]);
+		Assert.Null(Find(oTable, "SAVE1"));
 		Assert.Null(Find(oTable, "SAVE2"));
 		Assert.NotNull(Find(oTable, "SAVE3"));
 	}
