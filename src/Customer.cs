@@ -50,7 +50,7 @@ namespace BS_Northwind.BusinessServices
 				   " WHERE CustomerID = @OriginalCustomerID ";
 
 
-			System.Data.SqlClient.SqlCommand oUpdate = new System.Data.SqlClient.SqlCommand(sSQL, m_oCn);
+			SqlCommand oUpdate = new SqlCommand(sSQL, m_oCn);
 			oUpdate.CommandType = CommandType.Text;
 
 			SqlParameterCollection oUpdateParams = oUpdate.Parameters;
@@ -71,7 +71,7 @@ namespace BS_Northwind.BusinessServices
 				   "(@CompanyName, @ContactName, @City, @Region, @CustomerID)";
 
 
-			System.Data.SqlClient.SqlCommand oInsert = new System.Data.SqlClient.SqlCommand(sSQL, m_oCn);
+			SqlCommand oInsert = new SqlCommand(sSQL, m_oCn);
 			oInsert.CommandType = CommandType.Text;
 
 			SqlParameterCollection oInsertParams = oInsert.Parameters;
@@ -87,7 +87,7 @@ namespace BS_Northwind.BusinessServices
 				   " WHERE CustomerID = @CustomerID ";
 
 
-			System.Data.SqlClient.SqlCommand oDelete = new System.Data.SqlClient.SqlCommand(sSQL, m_oCn);
+			SqlCommand oDelete = new SqlCommand(sSQL, m_oCn);
 			oDelete.CommandType = CommandType.Text;
 
 			SqlParameterCollection oDeleteParams = oDelete.Parameters;
