@@ -141,7 +141,7 @@ namespace BS_Northwind.BusinessServices
 				// Undoes every row already written, so the save is all or nothing.
 				if (objTx != null)
 					objTx.Rollback();
-				sReturnMessage = "Records were not updated" + "\r\n" + e.Message.ToString();
+				sReturnMessage = "Records were not updated" + "\r\n" + e.Message;
 			}
 			finally {
 				objTx = null;
